@@ -1,0 +1,2 @@
+@echo off
+rundll32 printui.dll,PrintUIEntry /Xs /n "PDF Cube" PortName "File:"
