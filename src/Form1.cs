@@ -26,7 +26,7 @@ namespace Install_Printer
         private void Form1_Load(object sender, EventArgs e)
         {
             // The driver is tried in a fixed order: the named driver, then two Xerox PS drivers.
-            // The last step retries the first driver whatever the earlier results were.
+            // The last step retries the first driver only if no attempt succeeded.
             bool added = this.AddPrinter("PDF Cube", "PDF Cube", "File:", false); 
             if (!added)
             {
@@ -37,9 +37,7 @@ namespace Install_Printer
                     {
                         try
                         {
-                            // The result of this attempt is not kept, so the final retry below
-                            // always runs after it.
-                            this.AddPrinter("PDF Cube", "Xerox Phaser 1235 PS", "File:", false); 
+                            added = this.AddPrinter("PDF Cube", "Xerox Phaser 1235 PS", "File:", false); 
                         }
                         catch 
                         {
@@ -49,11 +47,14 @@ namespace Install_Printer
                 catch
                 {
                 }
-                try
+                if (!added)
                 {
-                    added = this.AddPrinter("PDF Cube", "PDF Cube", "File:", false);
+                    try
+                    {
+                        added = this.AddPrinter("PDF Cube", "PDF Cube", "File:", false);
+                    }
+                    catch { }
                 }
-                catch { }
             }
 
             // This runs whether or not any add succeeded. The batch file must sit in the same
