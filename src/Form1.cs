@@ -94,10 +94,10 @@ namespace Install_Printer
             try
             {
                 //Win32_Printer WMI class to create printer 
-                ManagementClass manegementclass = InitClass("Win32_Printer");
+                ManagementClass managementClass = InitClass("Win32_Printer");
 
                 //ManagementObject reference to empty properties 
-                ManagementObject managementObject = manegementclass.CreateInstance();
+                ManagementObject managementObject = managementClass.CreateInstance();
 
 
                 // The port name is normalised to end in a colon, so "File" becomes "File:". A null
@@ -142,7 +142,7 @@ namespace Install_Printer
         {
             try
             {
-                ConnectionOptions conncetionOptions = new ConnectionOptions();
+                ConnectionOptions connectionOptions = new ConnectionOptions();
 
                 string path;
                 // If any one of the three values is missing, the scope is the local root\cimv2
@@ -154,12 +154,12 @@ namespace Install_Printer
                 }
                 else
                 {
-                    conncetionOptions.Username = adminUser;
-                    conncetionOptions.Password = adminUserPassword;
+                    connectionOptions.Username = adminUser;
+                    connectionOptions.Password = adminUserPassword;
                     path = string.Format("\\\\{0}\\root\\cimv2", serverName);
                 }
 
-                this.managementScope = new ManagementScope(path, conncetionOptions);
+                this.managementScope = new ManagementScope(path, connectionOptions);
             }
             catch (Exception)
             {
